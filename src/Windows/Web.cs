@@ -1,0 +1,6 @@
+namespace Windows
+{
+    class Web
+    {
+    }
+}
