@@ -17,6 +17,7 @@ using System.Threading.Tasks;
 using Android.Views;
 using Android.Views.InputMethods;
 using Android.Graphics;
+using Windows;
 
 namespace Shpee_Link_Shortener
 {

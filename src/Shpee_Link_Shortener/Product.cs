@@ -17,6 +17,7 @@ using static Android.Graphics.Bitmap;
 using Android.Webkit;
 using Android.Gms.Ads;
 using Java.Util;
+using Windows;
 
 namespace Shpee_Link_Shortener
 {
