@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Http;
 using Android.App;
 using Android.Webkit;
 using Xamarin.Essentials;
@@ -7,12 +9,35 @@ using Xunit;
 
 namespace Shpee_Link_Shortener.Tests
 {
+    // The stand-in web, and the process pointed at it, as the phone does.
+    public class WebFixture : IDisposable
+    {
+        readonly Web web = new Web();
+
+        public WebFixture()
+        {
+            HttpClient.DefaultProxy = new WebProxy(web.Proxy);
+        }
+
+        public void Dispose() => web.Dispose();
+    }
+
     // One class: the Device and Preferences are process-wide.
-    public class JobTests
+    public class JobTests : IClassFixture<WebFixture>
     {
         const string Lamp = "https://www.lazada.com.ph/products/lamp-i1.html";
 
         static string Launch() => Device.Launch(typeof(MainActivity).Assembly);
+
+        static string Generate(string link)
+        {
+            Launch();
+            Device.Do("nav nav_conversion");
+            Device.Do("wait");
+            Device.Do("type Lsource_field " + link);
+            Device.Do("click Lgenerate_button");
+            return Device.Do("wait");
+        }
 
         static void Prepare(string name, string link, string image)
         {
@@ -122,6 +147,34 @@ namespace Shpee_Link_Shortener.Tests
             Device.Do("type Lsource_field https://shopee.ph/item");
             Device.Do("click Lgenerate_button");
             Assert.Contains("dialog Message: Check your Internet Connection! [OK]", Device.Do("wait"));
+        }
+    
+        // J6 and J7: Lazada reads the shop's page and posts to the link helper, Shopee asks the link helper.
+        [Theory]
+        [InlineData("https://s.lazada.com.ph/s.lamp", "LED Desk Lamp ", "https://www.lazada.com.ph/products/led-desk-lamp-i2501.html", "2x2")]
+        [InlineData("https://shopee.ph/Ceramic-Mug-i.3012.4087", "Ceramic Mug", "https://shopee.ph/Ceramic-Mug-i.3012.4087", "3x3")]
+        public void LinkPreparesTheProduct(string link, string name, string plink, string size)
+        {
+            Prepare("", "", "");
+            var screen = Generate(link);
+            Assert.StartsWith("MainActivity \"Product\"", screen);
+            Assert.Contains("pname: TextView \"" + name + "\"", screen);
+            Assert.Contains("plink: TextView \"" + plink + "\"", screen);
+            for (int x = 1; x <= 4; x++)
+            {
+                Assert.Contains($"pimg{x}: ImageView {size}", screen);
+            }
+        }
+
+        [Theory]
+        [InlineData("https://s.lazada.com.ph/s.none", "Too many request: Please Try Again Later or Change the Link!")]
+        [InlineData("http://s.lazada.com.ph/s.lamp", "Link Error: Please Copy Link thru Lazada App Only.")]
+        [InlineData("https://shopee.ph/no-such-item-i.1.2", "Invalid Link: No Product Details!")]
+        public void GeneratorTellsWhatWentWrong(string link, string message)
+        {
+            var screen = Generate(link);
+            Assert.StartsWith("ImgDownloaderActivity", screen);
+            Assert.Contains("dialog Message: " + message, screen);
         }
     }
 }
