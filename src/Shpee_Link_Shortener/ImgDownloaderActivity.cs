@@ -383,9 +383,13 @@ namespace Shpee_Link_Shortener
                                     z += 1;
                                 }
 
-                                Preferences.Set("ia_pname", Pname);
-                                Preferences.Set("ia_plink", Plink);
+                                if (!contents.Contains("DATA PROBLEM"))
+                                {
+                                    Preferences.Set("ia_pname", Pname);
+                                    Preferences.Set("ia_plink", Plink);
+                                }
                             }
+                            else { contents = ""; }
 
                         }
                         else { contents = "INVALID TRAFFIC"; }
@@ -403,6 +407,10 @@ namespace Shpee_Link_Shortener
                 return contents;
             }
             catch (AggregateException timeOutEx)
+            {
+                return "TIME OUT";
+            }
+            catch (TaskCanceledException timeOutEx)
             {
                 return "TIME OUT";
             }
@@ -436,11 +444,11 @@ namespace Shpee_Link_Shortener
                         var check = link.Substring(0, 8);
                         if (!check.Contains("https://")) {
                             var cleanUrl = link.Split("http://");
-                            link = "https://" + cleanUrl[1];
+                            link = "https://" + cleanUrl[cleanUrl.Length - 1];
                         }
 
 
-                        Uri url = new Uri("https://shop.linkhelper.example/shopee_getdataurl.php?link=" + link);
+                        Uri url = new Uri("https://shop.linkhelper.example/shopee_getdataurl.php?link=" + Uri.EscapeDataString(link));
                         HttpResponseMessage php_response = await httpClient.GetAsync(url);
 
                         if (php_response.IsSuccessStatusCode)
@@ -474,8 +482,11 @@ namespace Shpee_Link_Shortener
                                 z += 1;
                             }
 
-                            Preferences.Set("ia_pname", Pname);
-                            Preferences.Set("ia_plink", Plink);
+                            if (!contents.Contains("DATA PROBLEM"))
+                            {
+                                Preferences.Set("ia_pname", Pname);
+                                Preferences.Set("ia_plink", Plink);
+                            }
 
                         }
 
@@ -492,6 +503,10 @@ namespace Shpee_Link_Shortener
                 return contents;
             }
             catch (AggregateException timeOutEx)
+            {
+                return "TIME OUT";
+            }
+            catch (TaskCanceledException timeOutEx)
             {
                 return "TIME OUT";
             }
@@ -526,20 +541,17 @@ namespace Shpee_Link_Shortener
 
                 var newReq = System.Threading.Tasks.Task.Run(() =>
                 {
-                    MainThread.BeginInvokeOnMainThread(() =>
+                    try
                     {
-                        try
-                        {
-                            Bimg1 = GetImageBitmapFromUrl(Pimg1, 1);
-                            Bimg2 = GetImageBitmapFromUrl(Pimg2, 2);
-                            Bimg3 = GetImageBitmapFromUrl(Pimg3, 3);
-                            Bimg4 = GetImageBitmapFromUrl(Pimg4, 4);
-                        }
-                        catch (Exception e)
-                        {
+                        Bimg1 = GetImageBitmapFromUrl(Pimg1, 1);
+                        Bimg2 = GetImageBitmapFromUrl(Pimg2, 2);
+                        Bimg3 = GetImageBitmapFromUrl(Pimg3, 3);
+                        Bimg4 = GetImageBitmapFromUrl(Pimg4, 4);
+                    }
+                    catch (Exception e)
+                    {
 
-                        }
-                    });
+                    }
 
 
                 });
@@ -585,7 +597,7 @@ namespace Shpee_Link_Shortener
                 else { return null; }
 
             }
-            catch (AggregateException ex)
+            catch (Exception ex)
             {
                 return null;
             }

@@ -73,7 +73,7 @@ namespace Shpee_Link_Shortener
             public override bool ShouldOverrideUrlLoading(WebView view, string url)
             {
                 view.LoadUrl(url);
-                return false;
+                return true;
             }
         }
 

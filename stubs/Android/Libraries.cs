@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
 using Android.OS;
@@ -120,7 +121,8 @@ namespace Xamarin.Essentials
 
     public static class MainThread
     {
-        public static void BeginInvokeOnMainThread(Action action) => action();
+        // Posts the action, as from a pool thread on Android: it runs later, the caller goes on.
+        public static void BeginInvokeOnMainThread(Action action) => ThreadPool.QueueUserWorkItem(_ => action());
     }
 
     public enum BrowserLaunchMode { SystemPreferred, External }

@@ -153,6 +153,7 @@ namespace Shpee_Link_Shortener.Tests
         [Theory]
         [InlineData("https://s.lazada.com.ph/s.lamp", "LED Desk Lamp ", "https://www.lazada.com.ph/products/led-desk-lamp-i2501.html", "2x2")]
         [InlineData("https://shopee.ph/Ceramic-Mug-i.3012.4087", "Ceramic Mug", "https://shopee.ph/Ceramic-Mug-i.3012.4087", "3x3")]
+        [InlineData("shopee.ph/Ceramic-Mug-i.3012.4087", "Ceramic Mug", "https://shopee.ph/Ceramic-Mug-i.3012.4087", "3x3")]
         public void LinkPreparesTheProduct(string link, string name, string plink, string size)
         {
             Prepare("", "", "");
@@ -172,9 +173,11 @@ namespace Shpee_Link_Shortener.Tests
         [InlineData("https://shopee.ph/no-such-item-i.1.2", "Invalid Link: No Product Details!")]
         public void GeneratorTellsWhatWentWrong(string link, string message)
         {
+            Prepare("Lamp", Lamp, "");
             var screen = Generate(link);
             Assert.StartsWith("ImgDownloaderActivity", screen);
             Assert.Contains("dialog Message: " + message, screen);
+            Assert.Contains("pname: TextView \"Lamp\"", Launch());
         }
     }
 }
