@@ -23,7 +23,7 @@ namespace Shpee_Link_Shortener.Tests
     }
 
     // One class: the Device and Preferences are process-wide.
-    public class JobTests : IClassFixture<WebFixture>
+    public class AppTests : IClassFixture<WebFixture>
     {
         const string Lamp = "https://www.lazada.com.ph/products/lamp-i1.html";
 
@@ -149,7 +149,7 @@ namespace Shpee_Link_Shortener.Tests
             Assert.Contains("dialog Message: Check your Internet Connection! [OK]", Device.Do("wait"));
         }
     
-        // J6 and J7: Lazada reads the shop's page and posts to the link helper, Shopee asks the link helper.
+        // Lazada reads the shop's page and posts to the link helper, Shopee asks the link helper.
         [Theory]
         [InlineData("https://s.lazada.com.ph/s.lamp", "LED Desk Lamp ", "https://www.lazada.com.ph/products/led-desk-lamp-i2501.html", "2x2")]
         [InlineData("https://shopee.ph/Ceramic-Mug-i.3012.4087", "Ceramic Mug", "https://shopee.ph/Ceramic-Mug-i.3012.4087", "3x3")]
